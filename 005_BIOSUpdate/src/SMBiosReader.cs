@@ -20,8 +20,8 @@ namespace BIOSUpdate {
         public String Family;
     }
     public static class SMBiosReader {
-        public static SMBIOS_Type_0 Type0 = null;
-        public static SMBIOS_Type_1 Type1 = null;
+        public static SMBIOS_Type_0 Type0 = new SMBIOS_Type_0();
+        public static SMBIOS_Type_1 Type1 = new SMBIOS_Type_1();
 
         /// <summary>
         /// Reads the firmware table blob that Windows stores in the registry and fills Type0 and
@@ -35,8 +35,8 @@ namespace BIOSUpdate {
             // variable names are swapped relative to what they hold.
             int iType_0_Start = 0,
                 iType_1_Start = 8;
-            // Type0 and Type1 start as null and are never created here, so the readers'
-            // assignments throw and return -1 unless they are set first.
+            // Type0 and Type1 are created where they are declared, so the readers fill them in
+            // place.
             if (iType_0_Start != -1 )
                 iType_0_Start = Type_0_Read(Data, iType_1_Start);
             if (iType_0_Start != -1 )

@@ -1216,12 +1216,12 @@ namespace BIOSUpdate
                     }
                     if (iDriverNumber == 0)
                     {
-                        CDriverUpdateIcon.Background = (ImageBrush)this.FindResource("Bios0");
+                        CDriverUpdateIcon.Background = (ImageBrush)this.FindResource("Driver0");
                         TxtDriverItem.Text = Multi_Language.Translate("Drivers") + " : " + Multi_Language.Translate("No critical updates available");
                     }
                     else
                     {
-                        CDriverUpdateIcon.Background = (ImageBrush)this.FindResource("Bios1");
+                        CDriverUpdateIcon.Background = (ImageBrush)this.FindResource("Driver1");
                         TxtDriverItem.Text = Multi_Language.Translate("Drivers") + " : " + iDriverNumber + " " + Multi_Language.Translate("critical update(s) are available");
                     }
 
