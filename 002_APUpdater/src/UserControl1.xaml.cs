@@ -22,7 +22,9 @@ using System.Windows.Controls;
 
 using Microsoft.Win32;
 
-using APUpdater.Controls;
+using DriverUpdater.Controls;
+using BIOSUpdate;
+using BIOSUpdate.Controls;
 
 namespace APUpdater
 {
@@ -1235,6 +1237,7 @@ namespace APUpdater
                                 if (VersionCompare(item.szVersion, installedItem.szDisplayVersion))
                                 {
                                     item.bIsUpgraded = true;
+                                    item.bIsInstall = false;
                                     item.szTitle = szTitle;
                                     l_UpdateItemArray.Add(item);
                                     Debug.WriteLine("[BRIVERIA Update] Multi Language Add AP : " + item.szTitle.ToString());

@@ -40,5 +40,11 @@ namespace BIOSUpdate
         public bool bUpdtaeOnly = false;
         public bool bSecurityMD5Update = false;
         public bool bIsDebugMode = false;
+        public bool bIsUpgraded = false;
+        /// <summary>
+        /// Starts true: an application stays offered as a new install until an installed copy is
+        /// found.
+        /// </summary>
+        public bool bIsInstall = true;
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Documents;
 using System.Runtime.InteropServices;
+using BIOSUpdate;
 
 namespace DriverUpdater.Controls
 {

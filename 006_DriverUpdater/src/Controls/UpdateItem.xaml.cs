@@ -10,6 +10,7 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using BIOSUpdate;
 
 namespace DriverUpdater.Controls
 {        
