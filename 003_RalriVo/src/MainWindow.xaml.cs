@@ -16,6 +16,7 @@ namespace RalriVo
     using System.Collections.Generic;
     using System.Xml;
     using System.Windows.Interop;
+    using BIOSUpdate;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml

@@ -47,10 +47,10 @@ namespace RalriVo
             m_DefaultlanguageFile = sPath_LangFile+"\\English\\English.ini";
             try
             {
-                int iLCID=GetSystemDefaultLCID();
+                g_iLCID=GetSystemDefaultLCID();
                 // LCID in hex without leading zeros, e.g. 1033 becomes "409" and is padded to
                 // "0409" below.
-                g_szLCID = Convert.ToString(iLCID, 16);
+                g_szLCID = Convert.ToString(g_iLCID, 16);
                 if (g_szLCID.Length < 4) g_szLCID = "0" + g_szLCID;
                
                 // The last two hex digits are the primary language, e.g. "0409" gives "09", used

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Microsoft.Win32;
+using BIOSUpdate;
 
 namespace RalriVo
 {
@@ -12,8 +13,8 @@ namespace RalriVo
     /// </summary>
     public static class SMBiosReader
     {
-        public static SMBIOS_Type_0 Type0;
-        public static SMBIOS_Type_1 Type1;
+        public static SMBIOS_Type_0 Type0 = new SMBIOS_Type_0();
+        public static SMBIOS_Type_1 Type1 = new SMBIOS_Type_1();
 
         /// <summary>
         /// Returns false if either structure fails to parse. Type 1 is read at the offset after
