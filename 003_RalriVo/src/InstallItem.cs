@@ -29,6 +29,7 @@ namespace RalriVo
         public bool bNeedReboot = false;
         public bool bIsFourceItem = false;
         public bool bSecurityMD5Update = false;
+        public bool bUpdtaeOnly = false;
         public string szFileIndexPath;
         public string szLoaclZipFileName;
         public string szIndexZipFileName;

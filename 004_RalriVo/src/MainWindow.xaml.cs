@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml;
+using BIOSUpdate;
 
 namespace RalriVo
 {
@@ -361,7 +362,7 @@ namespace RalriVo
 					{
 						itemCtrl = new ItemControl(1);
 					}
-					else if (agent.szType.Equals("Driver"))
+					else if (agent.szType.Equals("driver"))
 					{
 						itemCtrl = new ItemControl(2);
 					}
@@ -405,7 +406,7 @@ namespace RalriVo
                         switch (info.Name.ToString())
                         {
                             case "description":
-                                instItem.szDescription.Add(info.InnerText.ToString().Trim());
+                                instItem.szDescription = info.InnerText.ToString().Trim();
                                 break;
                             case "type":
                                 instItem.szType = info.InnerText.ToString().Trim();
