@@ -8,6 +8,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using IniTool;
 using LCD.Controls;
+using BIOSUpdate;
 
 namespace LCD
 {

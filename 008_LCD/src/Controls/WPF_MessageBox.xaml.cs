@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using System.Threading;
 using IMAPLib;
 using System.Runtime.InteropServices;
+using BIOSUpdate;
 
 namespace LCD.Controls
 {
