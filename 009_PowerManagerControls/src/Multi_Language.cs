@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Power_Manager.Controls {
-	class Multi_Language {
+	public class Multi_Language {
 		const string _MainSection_ = "Languages";
 		const string _Translations_ = "Translations";
 		const string _DefaultLanguage_ = "English";
