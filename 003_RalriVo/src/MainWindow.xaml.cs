@@ -831,7 +831,7 @@ namespace RalriVo
         {
             mUpdatingItem = null;
             mUpdatingItem = TempItem;
-            bNeedReboot = mUpdatingItem.bNeedReboot;
+            bNeedReboot = bNeedReboot || mUpdatingItem.bNeedReboot;
             ProgressPercentageValue(0);
             TextDescription.Text = mUpdatingItem.szDescription;
             InstallDescription.Text = Multi_Language.Translate("Install") + " :" + mUpdatingItem.szTitle + " ...";

@@ -41,7 +41,7 @@ namespace DriverUpdater.Controls
             UpdateButton.Content = Multi_Language.Translate("Update");
             UpdateButton.Visibility = Visibility.Visible;
 
-            UpdateVersion.Text = m_InstallItem.szDriverVersion;
+            UpdateVersion.Text = m_InstallItem.szType.Equals("AP") ? m_InstallItem.szVersion : m_InstallItem.szDriverVersion;
             UpdateSize.Text = m_InstallItem.szSize;
             if(m_InstallItem.bPromotion)
                 GoodIcon.Visibility = Visibility.Visible;
