@@ -58,7 +58,7 @@ namespace WeatherAPI
 
                 // 2500 ms limit per request so an unresponsive service cannot block the caller for
                 // long.
-                TimeoutWebClient wc = new TimeoutWebClient(2500);
+                using TimeoutWebClient wc = new TimeoutWebClient(2500);
                 wc.Encoding = Encoding.UTF8;
                 string documentElement = wc.DownloadString(url);
 
@@ -190,7 +190,7 @@ namespace WeatherAPI
                 // with its own leading path separator.
                 string url = "http://api.wunderground.com/api/" + wunderground_key + "/conditions" + zmw + ".xml";
 
-                TimeoutWebClient wc = new TimeoutWebClient(2500);
+                using TimeoutWebClient wc = new TimeoutWebClient(2500);
                 wc.Encoding = Encoding.UTF8;
                 string documentElement = wc.DownloadString(url);
 
@@ -280,7 +280,7 @@ namespace WeatherAPI
                 string text = "";
 
                 // A shorter 2000 ms timeout is used here than for the weather lookups.
-                TimeoutWebClient wc = new TimeoutWebClient(2000);
+                using TimeoutWebClient wc = new TimeoutWebClient(2000);
                 wc.Encoding = Encoding.UTF8;
                 string documentElement = wc.DownloadString(url);
 
