@@ -162,6 +162,9 @@ namespace RalriVo
         [DllImport("setupapi.dll", SetLastError = true)]
         static extern bool SetupDiEnumDeviceInfo(IntPtr DeviceInfoSet, uint MemberIndex, ref SP_DEVINFO_DATA DeviceInfoData);
 
+        [DllImport("setupapi.dll", SetLastError = true)]
+        static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
+
         const string DriverRegistryKey = @"SYSTEM\CurrentControlSet\Control\Class";
         private const uint SPDRP_HARDWAREID = 0x00000001;
         private const uint SPDRP_DRIVER = 0x00000009;
@@ -299,7 +302,7 @@ namespace RalriVo
                 Debug.WriteLine("ver.Major" + ver.Major.ToString() + "  Win10(64)Win10");
                 Debug.WriteLine("ver.Minor" + ver.Minor.ToString());
 
-                RegistryKey rrKey = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true);
+                using (RegistryKey rrKey = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true))
                 if (rrKey != null)
                 {
                     string[] names = rrKey.GetValueNames();
@@ -476,7 +479,11 @@ namespace RalriVo
                             ApplicationShutdown();
                         }
                     }
+                    else
+                        ApplicationShutdown();
                 }
+                else
+                    ApplicationShutdown();
 
             }
             catch (Exception)
@@ -869,6 +876,8 @@ namespace RalriVo
             {
                 if (e.Error != null)
                 {
+                    iUpdateInedx = iUpdateInedx + 1;
+                    this.Dispatcher.Invoke(new Action<int, int>(ScheduleUpdateItem), iUpdateInedx, 0);
                     return;
                 }
                 else
@@ -903,11 +912,11 @@ namespace RalriVo
         }
         private void ItemDownloadIdxCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            bool bSecurityMD5Result = true;
+            bool bSecurityMD5Result = e.Error == null;
             try
             {
 
-                if (mUpdatingItem.bSecurityMD5Update)
+                if (bSecurityMD5Result && mUpdatingItem.bSecurityMD5Update)
                     bSecurityMD5Result = BRIVERIA_Check_Package_MD5(mUpdatingItem.szIndexZipFileName, mUpdatingItem.szLoaclZipMD5FileName);
 
                 if (bSecurityMD5Result)
@@ -917,6 +926,7 @@ namespace RalriVo
                         System.IO.Compression.ZipFile.ExtractToDirectory(mUpdatingItem.szIndexZipFileName, mUpdatingItem.szFileIndexPath);
                     }).ContinueWith(t =>
                     {
+                        t.Wait();
                         if (mUpdatingItem.szType.Equals("BIOS"))
                         {
                             m_FlashBIOSStatus = PE_FUNC_NONE;
@@ -929,6 +939,13 @@ namespace RalriVo
                         else if (mUpdatingItem.szType.Equals("AP"))
                         {
                             UpdateDriverAndAp(mUpdatingItem);
+                        }
+                    }).ContinueWith(t =>
+                    {
+                        if (t.IsFaulted)
+                        {
+                            iUpdateInedx = iUpdateInedx + 1;
+                            this.Dispatcher.Invoke(new Action<int, int>(ScheduleUpdateItem), iUpdateInedx, 0);
                         }
                     });
                 }
@@ -1151,7 +1168,7 @@ namespace RalriVo
                 for (int i = 0; i < szVersionAArray.Count(); i++)
                 {
                     double itemA = Convert.ToDouble(szVersionAArray[i]);
-                    double itemB = Convert.ToDouble(szVersionBArray[i]);
+                    double itemB = i < szVersionBArray.Count() ? Convert.ToDouble(szVersionBArray[i]) : 0;
 
                     if (itemA > itemB)
                         return true;
@@ -1241,6 +1258,7 @@ namespace RalriVo
                             sbHWID.Clear();
                             sbDriverID.Clear();
                             iBufferSize = 0;
+                            Capacity = sbDriverID.Capacity;
 
                             // Iterate to get the required buffer size for HWID
                             while (!SetupDiGetDeviceRegistryProperty(devInfo, ref deviceInfoData, SPDRP_HARDWAREID, out iValue, sbHWID, iBufferSize, ref iBufferSize))
@@ -1265,10 +1283,11 @@ namespace RalriVo
                                 if (SetupDiGetDeviceRegistryProperty(devInfo, ref deviceInfoData, SPDRP_DRIVER, out iValue, sbDriverID, Capacity, ref Capacity))
                                     item.szDriverID = sbDriverID.ToString();
 
-                                RegistryKey dRegKey = Registry.LocalMachine.CreateSubKey(DriverRegistryKey + "\\" + item.szDriverID);
-
-                                item.szReleaseDate = (string)dRegKey.GetValue(@"DriverDate");
-                                item.szVersion = (string)dRegKey.GetValue(@"DriverVersion");
+                                using (RegistryKey dRegKey = Registry.LocalMachine.OpenSubKey(DriverRegistryKey + "\\" + item.szDriverID))
+                                {
+                                    item.szReleaseDate = (string)dRegKey?.GetValue(@"DriverDate");
+                                    item.szVersion = (string)dRegKey?.GetValue(@"DriverVersion");
+                                }
 
                                 if (!item.szHWID.Equals(""))
                                 {
@@ -1278,6 +1297,7 @@ namespace RalriVo
                         }
                         i++;
                     }
+                    SetupDiDestroyDeviceInfoList(devInfo);
                 }
 
                 {
@@ -1356,7 +1376,7 @@ namespace RalriVo
                             bool bCompare = false;
                             foreach (string szHWID in Item.szHWID)
                             {
-                                bCompare = CompareWithHWID(szHWID);
+                                bCompare = bCompare || CompareWithHWID(szHWID);
                             }
                             if (!bCompare)
                             {

@@ -78,11 +78,10 @@ namespace RalriVo
                     g_szCountryName = _DefaultLanguage_;
                 }
                
-                // A missing file is only detected here, and m_LanguageFile still points at it;
-                // Translate then falls back to the identifier itself.
+                // A missing language file falls back to the default English file.
                 if (!File.Exists(m_LanguageFile))
                 {
-                    return;
+                    m_LanguageFile = m_DefaultlanguageFile;
                 }
             }
             catch (Exception) { }

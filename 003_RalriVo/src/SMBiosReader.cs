@@ -31,6 +31,7 @@ namespace RalriVo
             RegistryKey r4 = r3.OpenSubKey("mssmbios");
             RegistryKey r5 = r4.OpenSubKey("Data");
             byte[] data =(byte[])r5.GetValue("SMBiosData");
+            r5.Close(); r4.Close(); r3.Close(); r2.Close(); r1.Close();
 
             int TypeStartIndex = 0;
             // The registry value begins with an 8-byte header ahead of the first SMBIOS structure.
@@ -80,8 +81,8 @@ namespace RalriVo
                 Array.Copy(bData, iTypeStart+dwHeaderSize, bContent, 0, iContent_End - (iTypeStart + dwHeaderSize));
 
 
-                // Each zero byte closes a string, so the strings are collected in order and the
-                // first string is index 0.
+                // Each zero byte closes a string, so the strings are collected in order and string
+                // number n is index n-1.
                 foreach (byte b in bContent)
                 {
                     if (b != 0)
@@ -95,11 +96,11 @@ namespace RalriVo
 
                 szTempList.Add(Encoding.Default.GetString(TempData.ToArray()));
 
-                // The first three strings are taken as vendor, version and release date; fewer
-                // than three strings throws and gives -1.
-                Type0.BIOSVendor = szTempList[0];
-                Type0.BIOSVersion = szTempList[1];
-                Type0.BIOSReleaseDate = szTempList[2];
+                // Each field of the header holds the number of its string, 0 for none.
+                Func<int, String> GetString = iOffset => bHeader[iOffset] == 0 ? "" : szTempList[bHeader[iOffset] - 1];
+                Type0.BIOSVendor = GetString(4);
+                Type0.BIOSVersion = GetString(5);
+                Type0.BIOSReleaseDate = GetString(8);
 
                 // Skips the double zero so the result is the offset of the next structure.
                 return iContent_End + 2;
@@ -149,14 +150,14 @@ namespace RalriVo
 
                 szTempList.Add(Encoding.Default.GetString(TempData.ToArray()));
 
-                // Assumes six strings in this order; a structure with fewer strings throws and
-                // makes SMBiosRead return false.
-                Type1.Manufacturer = szTempList[0];
-                Type1.ProductName = szTempList[1];
-                Type1.Version = szTempList[2];
-                Type1.SerialNumber = szTempList[3];
-                Type1.SKUNumber = szTempList[4];
-                Type1.Family = szTempList[5];
+                // Each field of the header holds the number of its string, 0 for none.
+                Func<int, String> GetString = iOffset => bHeader[iOffset] == 0 ? "" : szTempList[bHeader[iOffset] - 1];
+                Type1.Manufacturer = GetString(4);
+                Type1.ProductName = GetString(5);
+                Type1.Version = GetString(6);
+                Type1.SerialNumber = GetString(7);
+                Type1.SKUNumber = GetString(0x19);
+                Type1.Family = GetString(0x1A);
 
                 return iContent_End + 2;
             }
