@@ -77,6 +77,9 @@ namespace RalriVo
         [DllImport("setupapi.dll", SetLastError = true)]
         private static extern bool SetupDiEnumDeviceInfo(IntPtr DeviceInfoSet, uint MemberIndex, ref SP_DEVINFO_DATA DeviceInfoData);
 
+        [DllImport("setupapi.dll", SetLastError = true)]
+        private static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
+
         [DllImport("setupapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern bool SetupDiGetDeviceRegistryProperty(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData, uint property, out UInt32 propertyRegDataType, StringBuilder propertyBuffer, int propertyBufferSize, ref Int32 requiredSize);
 
@@ -583,7 +586,7 @@ namespace RalriVo
                 for (int i = 0; i < szVersionArrayA.Count(); i++)
                 {
                     double A = System.Convert.ToDouble(szVersionArrayA[i]);
-                    double B = System.Convert.ToDouble(szVersionArrayB[i]);
+                    double B = i < szVersionArrayB.Count() ? System.Convert.ToDouble(szVersionArrayB[i]) : 0;
                     if (A > B)
                         return true;
                     else if (A < B)
@@ -666,6 +669,7 @@ namespace RalriVo
                             hwBuffer.Clear();
                             hwBuffer2.Clear();
                             RequiredSize = 0;
+                            MemberIndex = hwBuffer2.Capacity;
                             while ((SetupDiGetDeviceRegistryProperty(DeviceInfoSet, ref DeviceInfoData, SPDRP_HARDWAREID, out RegDataType, hwBuffer, RequiredSize, ref RequiredSize)) == false)
                             {
                                 iLastError = Marshal.GetLastWin32Error();
@@ -686,11 +690,11 @@ namespace RalriVo
                                 if (SetupDiGetDeviceRegistryProperty(DeviceInfoSet, ref DeviceInfoData, SPDRP_DRIVER, out RegDataType, hwBuffer2, MemberIndex, ref MemberIndex))
                                     driverItem.szDriverID = hwBuffer2.ToString();
 
-                                RegistryKey key;
-                                key = Registry.LocalMachine.CreateSubKey(DriverRegistryKey + @"\" + driverItem.szDriverID);
-
-                                driverItem.szReleaseDate = (string)key.GetValue("DriverDate");
-                                driverItem.szVersion = (string)key.GetValue("DriverVersion");
+                                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(DriverRegistryKey + @"\" + driverItem.szDriverID))
+                                {
+                                    driverItem.szReleaseDate = (string)key?.GetValue("DriverDate");
+                                    driverItem.szVersion = (string)key?.GetValue("DriverVersion");
+                                }
 
                                 if (driverItem.szHWID.Equals("") == false)
                                 {
@@ -700,6 +704,7 @@ namespace RalriVo
                         }
                         MemberCount++;
                     }
+                    SetupDiDestroyDeviceInfoList(DeviceInfoSet);
                 }
 
                 string[] k = m_IdxFileItemArray.Keys.ToArray();
@@ -774,7 +779,7 @@ namespace RalriVo
                         {
                             bool bRet = false;
                             foreach (string hwid in instItem.szHWID)
-                                bRet = CompareWithHWID(hwid);
+                                bRet = bRet || CompareWithHWID(hwid);
 
                             if (bRet == false)
                             {
