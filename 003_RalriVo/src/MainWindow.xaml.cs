@@ -1101,10 +1101,11 @@ namespace RalriVo
                     break;
                 case PE_FUNC_TYPE_FLASHBIOS:
                     {
-                        bNeedReboot = true;
+                        bool bFlashed = m_BIOSProcess.ExitCode == 0;
+                        bNeedReboot = bNeedReboot || bFlashed;
                         System.Threading.Thread.Sleep(1000);
                         iUpdateInedx = iUpdateInedx + 1;
-                        this.Dispatcher.Invoke(new Action<int, int>(ScheduleUpdateItem), iUpdateInedx, 2);
+                        this.Dispatcher.Invoke(new Action<int, int>(ScheduleUpdateItem), iUpdateInedx, bFlashed ? 2 : 0);
                     }
                     break;
                 default:
