@@ -13,6 +13,16 @@ namespace BIOSUpdate
         [DllImport("user32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         static extern uint RegisterWindowMessage(string lpString);
 
+        // The native window rectangle that GetWindowRect fills.
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RECT
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+        }
+
         [DllImport("UIImprovmentHelper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern Boolean RecordInit(string strAPPID);
         [DllImport("UIImprovmentHelper.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
@@ -86,6 +96,10 @@ namespace BIOSUpdate
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                if (regkey != null) regkey.Close();
             }
             return result;
         }

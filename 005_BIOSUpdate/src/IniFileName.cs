@@ -39,7 +39,7 @@ namespace BIOSUpdate
                 {
                     // Drops the final terminator before splitting; an empty file gives an array
                     // holding one empty string.
-                    string names = Encoding.UTF8.GetString(bytes, 0, size - (size > 0 ? 1 : 0));
+                    string names = Encoding.Default.GetString(bytes, 0, size - (size > 0 ? 1 : 0));
                     return names.Split(new char[] { '\0' });
                 }
             }
@@ -57,7 +57,7 @@ namespace BIOSUpdate
                 int size = GetPrivateProfileString(section, 0, "", bytes, maxsize, path);
                 if (size < maxsize - 2)
                 {
-                    string entrys = Encoding.UTF8.GetString(bytes, 0, size - (size > 0 ? 1 : 0));
+                    string entrys = Encoding.Default.GetString(bytes, 0, size - (size > 0 ? 1 : 0));
                     return entrys.Split(new char[] { '\0' });
                 }
             }

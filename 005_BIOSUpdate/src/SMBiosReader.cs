@@ -28,8 +28,8 @@ namespace BIOSUpdate {
         /// Type1 from its first two structures.
         /// </summary>
         public static bool SMBiosRead() {
-            // Any missing key in this chain throws instead of returning false.
-            RegistryKey hk = Registry.LocalMachine.OpenSubKey("SYSTEM").OpenSubKey("CurrentControlSet").OpenSubKey("services").OpenSubKey("mssmbios").OpenSubKey("Data");
+            // A missing key on this path throws instead of returning false.
+            using RegistryKey hk = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\mssmbios\Data");
             byte[] Data = (byte[])hk.GetValue("SMBiosData");
             // Data begins with an 8-byte header, so the first structure starts at offset 8; the
             // variable names are swapped relative to what they hold.
@@ -77,15 +77,16 @@ namespace BIOSUpdate {
                         strBytes.Add(b);
                         continue;
                     }
-                    // Each NUL ends one string, so strs[n] is string number n+1 in file order, not
-                    // chosen by the index bytes in the formatted area.
+                    // Each NUL ends one string, so strs[n] is string number n+1 in file order.
                     strs.Add(Encoding.Default.GetString(strBytes.ToArray()));
                     strBytes.Clear();
                 }
                 strs.Add(Encoding.Default.GetString(strBytes.ToArray()));
-                Type0.BIOSVendor = strs[0];
-                Type0.BIOSVersion = strs[1];
-                Type0.BIOSReleaseDate = strs[2];
+                // Each field of the formatted area holds the number of its string, 0 for none.
+                Func<int, String> Str = iOffset => fixed_data[iOffset] == 0 ? "" : strs[fixed_data[iOffset] - 1];
+                Type0.BIOSVendor = Str(4);
+                Type0.BIOSVersion = Str(5);
+                Type0.BIOSReleaseDate = Str(8);
                 // Skips the two terminating NULs to reach the next structure.
                 return i + 2;
             } catch (Exception) {
@@ -123,14 +124,15 @@ namespace BIOSUpdate {
                 }
                 strs.Add(Encoding.Default.GetString(strBytes.ToArray()));
 
-                // Needs at least six strings in the set, otherwise the index throws and -1 is
-                // returned; UUID is never filled.
-                Type1.Manufacturer = strs[0];
-                Type1.ProductName = strs[1];
-                Type1.Version = strs[2];
-                Type1.SerialNumber = strs[3];
-                Type1.SKUNumber = strs[4];
-                Type1.Family = strs[5];
+                // Each field of the formatted area holds the number of its string, 0 for none;
+                // UUID is never filled.
+                Func<int, String> Str = iOffset => fixed_data[iOffset] == 0 ? "" : strs[fixed_data[iOffset] - 1];
+                Type1.Manufacturer = Str(4);
+                Type1.ProductName = Str(5);
+                Type1.Version = Str(6);
+                Type1.SerialNumber = Str(7);
+                Type1.SKUNumber = Str(0x19);
+                Type1.Family = Str(0x1A);
                 return i + 2;
             } catch (Exception) {
                 return -1;

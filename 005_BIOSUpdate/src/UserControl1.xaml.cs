@@ -28,7 +28,7 @@ namespace BIOSUpdate
     public partial class GadgetUserControl
     {
         [DllImport("user32.dll")]
-        static extern int GetWindowRect(IntPtr hwnd, out Rect lpRect);
+        static extern int GetWindowRect(IntPtr hwnd, out Constants.RECT lpRect);
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
         [DllImport("kernel32")]
@@ -83,6 +83,8 @@ namespace BIOSUpdate
         [DllImport("setupapi.dll", SetLastError = true)]
         private static extern bool SetupDiEnumDeviceInfo(IntPtr DeviceInfoSet, uint MemberIndex,
    ref SP_DEVINFO_DATA DeviceInfoData);
+        [DllImport("setupapi.dll", SetLastError = true)]
+        private static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
         [DllImport("setupapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern bool SetupDiGetDeviceRegistryProperty(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData, uint property, out UInt32 propertyRegDataType, StringBuilder propertyBuffer, Int32 propertyBufferSize, ref Int32 requiredSize);
 
@@ -298,7 +300,7 @@ namespace BIOSUpdate
 
             // Register Force Update GD To Debig Server
             const string INSTALLER_KEY = @"SOFTWARE\BRIVERIA\BRIVERIA Manager\Application Update";
-            RegistryKey installer = Registry.LocalMachine.OpenSubKey(INSTALLER_KEY, true);
+            using (RegistryKey installer = Registry.LocalMachine.OpenSubKey(INSTALLER_KEY, true))
             if (installer != null)
             {
                 string[] dirValueNames = installer.GetValueNames();
@@ -314,10 +316,11 @@ namespace BIOSUpdate
             }
 
             const string DebiugRegisterKey = BASE_SUB_KEY;
-            RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(DebiugRegisterKey, true);
+            using (RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(DebiugRegisterKey, true))
             if (Debug_AppPath != null)
             {
-                if (Debug_AppPath.OpenSubKey("Debug") != null)
+                using (RegistryKey Debug_Key = Debug_AppPath.OpenSubKey("Debug"))
+                if (Debug_Key != null)
                 {
                     DebugModeFlag.Visibility = Visibility.Visible;
                     bIsDebugMode = true;
@@ -376,8 +379,10 @@ namespace BIOSUpdate
                         {
                             if (!bDataHasParsed)
                             {
-                                ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName);
-                                ShowUpdateItem(APCompareIndexList.Count(), DriverCompareIndexList.Count());
+                                if (ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName))
+                                    ShowUpdateItem(APCompareIndexList.Count(), DriverCompareIndexList.Count());
+                                else
+                                    DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
                             }
 
                             if (bIsProcessUpdate)
@@ -470,7 +475,7 @@ namespace BIOSUpdate
                         {
                             string szConfirm = Multi_Language.Translate("Please wait for update to finish…");
                             WPF_MessageBox MsgApply = new WPF_MessageBox(0, szConfirm);
-                            Rect rect = new Rect();
+                            Constants.RECT rect = new Constants.RECT();
                             IntPtr WinGDHandle = Constants.GetMatrixHandle();
                             GetWindowRect(WinGDHandle, out rect);
                             MsgApply.Top = rect.Top + 300;
@@ -503,10 +508,10 @@ namespace BIOSUpdate
                                 {
                                     if (System.IO.Directory.Exists(szCurrentPath + szUpdateTempPath))
                                         System.IO.Directory.Delete(szCurrentPath + szUpdateTempPath, true);
-                                    RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true);
+                                    using (RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true))
                                     if (Debug_AppPath != null)
                                     {
-                                        RegistryKey Debug_Key = Debug_AppPath.OpenSubKey("Debug");
+                                        using (RegistryKey Debug_Key = Debug_AppPath.OpenSubKey("Debug"))
                                         if (Debug_Key != null)
                                             Debug_AppPath.DeleteSubKey("Debug");
                                     }
@@ -519,10 +524,10 @@ namespace BIOSUpdate
                             {
                                 if (System.IO.Directory.Exists(szCurrentPath + szUpdateTempPath))
                                     System.IO.Directory.Delete(szCurrentPath + szUpdateTempPath, true);
-                                RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true);
+                                using (RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true))
                                 if (Debug_AppPath != null)
                                 {
-                                    RegistryKey Debug_Key = Debug_AppPath.OpenSubKey("Debug");
+                                    using (RegistryKey Debug_Key = Debug_AppPath.OpenSubKey("Debug"))
                                     if (Debug_Key != null)
                                         Debug_AppPath.DeleteSubKey("Debug");
                                 }
@@ -557,10 +562,10 @@ namespace BIOSUpdate
                                     break;
                                 case 3: // Debug mode
                                     {
-                                        RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true);
+                                        using (RegistryKey Debug_AppPath = Registry.LocalMachine.OpenSubKey(BASE_SUB_KEY, true))
                                         if (Debug_AppPath != null)
                                         {
-                                            Debug_AppPath.CreateSubKey("Debug");
+                                            Debug_AppPath.CreateSubKey("Debug").Close();
                                             DebugModeFlag.Visibility = Visibility.Visible;
                                             bIsDebugMode = true;
                                         }
@@ -638,7 +643,7 @@ namespace BIOSUpdate
             {
                 string szConfirm = Multi_Language.Translate("Please connect to the internet.");
                 WPF_MessageBox MsgApply = new WPF_MessageBox(0, szConfirm);
-                Rect rect = new Rect();
+                Constants.RECT rect = new Constants.RECT();
                 IntPtr WinGDHandle = Constants.GetMatrixHandle();
                 GetWindowRect(WinGDHandle, out rect);
                 MsgApply.Top = rect.Top + 300;
@@ -716,7 +721,11 @@ namespace BIOSUpdate
                         {
                             if (BRIVERIA_DecryptFile_NEW(m_DownloadedIde7Z, m_DownloadedIdx))
                             {
-                                ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName);
+                                if (!ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName))
+                                {
+                                    DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
+                                    return;
+                                }
                                 ShowUpdateItem(APCompareIndexList.Count(), DriverCompareIndexList.Count());
 
                                 // Check Unfinished Update
@@ -816,7 +825,11 @@ namespace BIOSUpdate
                                 }
                                 // Check Unfinished Update
                             }
+                            else
+                                DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
                         }
+                        else
+                            DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
 
                         
                     }
@@ -1089,13 +1102,15 @@ namespace BIOSUpdate
                 try
                 {
                     double cmpA = Convert.ToDouble(szAarray[i]);
-                    double cmpB = Convert.ToDouble(szBarray[i]);
+                    double cmpB = i < szBarray.Count() ? Convert.ToDouble(szBarray[i]) : 0;
 
                     if (cmpA > cmpB)
                     {
                         bNeedUpdate = true;
                         break;
                     }
+                    else if (cmpA < cmpB)
+                        break;
 
                 }
                 catch (Exception)
@@ -1120,7 +1135,7 @@ namespace BIOSUpdate
                 for (int i = 0; i < szAarray.Count(); i++)
                 {
                     double cmpA = Convert.ToDouble(szAarray[i]);
-                    double cmpB = Convert.ToDouble(szBarray[i]);
+                    double cmpB = i < szBarray.Count() ? Convert.ToDouble(szBarray[i]) : 0;
 
                     if (cmpA > cmpB)
                         return true;
@@ -1263,6 +1278,7 @@ namespace BIOSUpdate
                             szBduild.Clear();
                             szDriverProperty.Clear();
                             nBufferSize = 0;
+                            nSize = szDriverProperty.Capacity;
                             while (!SetupDiGetDeviceRegistryProperty(hdiSet, ref devInfo, SPDRP_HARDWAREID, out reqType, szBduild, nBufferSize, ref nBufferSize))
                             {
                                 err = Marshal.GetLastWin32Error();
@@ -1281,9 +1297,11 @@ namespace BIOSUpdate
                                 InstalledDeviceAttribute.szHWID = szBduild.ToString();
                                 if (SetupDiGetDeviceRegistryProperty(hdiSet, ref devInfo, SPDRP_DRIVER, out reqType, szDriverProperty, nSize, ref nSize))
                                     InstalledDeviceAttribute.szDriverID = szDriverProperty.ToString();
-                                RegistryKey driverVersionKey = Registry.LocalMachine.CreateSubKey("SYSTEM\\CurrentControlSet\\Control\\Class\\" + InstalledDeviceAttribute.szDriverID);
-                                InstalledDeviceAttribute.szReleaseDate = (string)driverVersionKey.GetValue("DriverDate");
-                                InstalledDeviceAttribute.szVersion = (string)driverVersionKey.GetValue("DriverVersion");
+                                using (RegistryKey driverVersionKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Class\\" + InstalledDeviceAttribute.szDriverID))
+                                {
+                                    InstalledDeviceAttribute.szReleaseDate = (string)driverVersionKey?.GetValue("DriverDate");
+                                    InstalledDeviceAttribute.szVersion = (string)driverVersionKey?.GetValue("DriverVersion");
+                                }
                                 if (!InstalledDeviceAttribute.szHWID.Equals(""))
                                 {
                                     m_InstalledDriverArray.Add(InstalledDeviceAttribute);
@@ -1292,6 +1310,7 @@ namespace BIOSUpdate
                         }
                         iteNum++;
                     }
+                    SetupDiDestroyDeviceInfoList(hdiSet);
                 }
 
                 //Compare Driver Item
@@ -1309,6 +1328,8 @@ namespace BIOSUpdate
                             //hw id
                             foreach (string szHWID in tempInsItem.szHWID)
                             {
+                                if (DriverCompareIndexList.Contains(tempInsItem.szIndex))
+                                    break;
                                 //check if need update driver
                                 foreach (InstalledDriver Driver in m_InstalledDriverArray)
                                 {
@@ -1378,7 +1399,7 @@ namespace BIOSUpdate
 
                                 foreach (string szHWID in tempInsItem.szHWID)
                                 {
-                                    bNeedUpdate = CompareWithHWID(szHWID);
+                                    bNeedUpdate = bNeedUpdate || CompareWithHWID(szHWID);
                                 }
 
 
@@ -1636,10 +1657,10 @@ namespace BIOSUpdate
         {
             bIsUpdating = true;
             m_Process.StartInfo.Arguments = PE_COMMAND_FLASHBIOS + QuoteArgument(m_szNowSelectBIOSFilePath);
+            m_FlashBIOSStatus = PE_FUNC_TYPE_FLASHBIOS;
             m_Process.Start();
             BtnBiosFileUpdate.IsEnabled = false;
             UIIsEnable(false);
-            m_FlashBIOSStatus = PE_FUNC_TYPE_FLASHBIOS;
         }
 
         protected void FlashBiosSetupFinish(object sender, EventArgs e)
@@ -1755,7 +1776,7 @@ namespace BIOSUpdate
                         break;
                     case PE_FUNC_TYPE_FLASHBIOS:
                         {
-                            this.Dispatcher.Invoke(new Action<uint>(DispatchFunction), FLASH_BIOS_FINISH);
+                            this.Dispatcher.Invoke(new Action<uint>(DispatchFunction), m_Process.ExitCode == 0 ? FLASH_BIOS_FINISH : PE_FUNC_TYPE_FLASHBIOS_FAIL);
                         }
                         break;
                     default:
@@ -1868,7 +1889,7 @@ namespace BIOSUpdate
         private bool MessageBoxShow(string szDescription, int iMessageType)
         {
             WPF_MessageBox MsgApply = new WPF_MessageBox(iMessageType, szDescription);
-            Rect rect = new Rect();
+            Constants.RECT rect = new Constants.RECT();
             IntPtr WinGDHandle = Constants.GetMatrixHandle();
             GetWindowRect(WinGDHandle, out rect);
             MsgApply.Top = rect.Top + 300;

@@ -66,7 +66,7 @@ namespace BIOSUpdate.Controls
         [DllImport("FbkGo.dll", CharSet = CharSet.Unicode)]
         static extern bool WriteFeedbackFile(string szFbkString, string szModuleName, string szOutputPath);
         [DllImport("user32.dll")]
-        static extern int GetWindowRect(IntPtr hwnd, out Rect lpRect);
+        static extern int GetWindowRect(IntPtr hwnd, out Constants.RECT lpRect);
 
         [DllImport("kernel32", CharSet = CharSet.Unicode)]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
@@ -128,7 +128,7 @@ namespace BIOSUpdate.Controls
             if (m_InstallItem.bHasDependence)
             {                
                 ErrorMessageBox errorMessageBox;
-                Rect ElementPositionInfo = new Rect();
+                Constants.RECT ElementPositionInfo = new Constants.RECT();
                 IntPtr ElementHandle = Constants.GetMatrixHandle();
                 GetWindowRect(ElementHandle, out ElementPositionInfo);
                 string szDescription;
@@ -312,7 +312,6 @@ namespace BIOSUpdate.Controls
                     case PE_FUNC_TYPE_GETFILEINFO:
                         if (m_Process.ExitCode == 0)
                         {
-                            m_FlashBIOSStatus = PE_FUNC_TYPE_GETBLOCKS;
                             StringBuilder szItem = new StringBuilder(255);
                             StringBuilder szKey = new StringBuilder(255);
 
@@ -367,6 +366,7 @@ namespace BIOSUpdate.Controls
                                 else
                                 {
                                     m_Process.StartInfo.Arguments = PE_COMMAND_GETBLOCKS + m_szUpdateTempIndexPath + @"\" + m_InstallItem.szExe;
+                                    m_FlashBIOSStatus = PE_FUNC_TYPE_GETBLOCKS;
                                     m_Process.Start();
                                 }
 
@@ -380,7 +380,6 @@ namespace BIOSUpdate.Controls
                     case PE_FUNC_TYPE_GETBLOCKS:
                         if (m_Process.ExitCode == 0)
                         {
-                            m_FlashBIOSStatus = PE_FUNC_TYPE_FLASHBIOS;
                             StringBuilder szResult = new StringBuilder(255);
                             GetPrivateProfileString("File Information", "Blocks", "0", szResult, 255, m_szBIOSInfoIni);
                             m_dProgressMaxiumValue = Convert.ToDouble(szResult.ToString());
@@ -388,6 +387,7 @@ namespace BIOSUpdate.Controls
                             {
                                 this.Dispatcher.Invoke((Action<uint>)DispatchFunction, SETUP_UPDATE_BIOS_FILE);
                                 m_Process.StartInfo.Arguments = PE_COMMAND_FLASHBIOS + m_szUpdateTempIndexPath + @"\" + m_InstallItem.szExe;
+                                m_FlashBIOSStatus = PE_FUNC_TYPE_FLASHBIOS;
                                 m_Process.Start();
                             }
                             else
@@ -401,7 +401,7 @@ namespace BIOSUpdate.Controls
                         }
                         break;
                     case PE_FUNC_TYPE_FLASHBIOS:
-                        this.Dispatcher.Invoke((Action<uint>)DispatchFunction, FLASH_BIOS_FINISH);
+                        this.Dispatcher.Invoke((Action<uint>)DispatchFunction, m_Process.ExitCode == 0 ? FLASH_BIOS_FINISH : PE_FUNC_TYPE_FLASHBIOS_FAIL);
                         break;
                     default:
                         break;
@@ -466,7 +466,7 @@ namespace BIOSUpdate.Controls
         private bool MessageBoxShow(string szDescription, int iMessageType)
         {
             WPF_MessageBox messageBox;
-            Rect ElementPositionInfo = new Rect();
+            Constants.RECT ElementPositionInfo = new Constants.RECT();
             IntPtr ElementHandle = Constants.GetMatrixHandle();
             GetWindowRect(ElementHandle, out ElementPositionInfo);
             messageBox = new WPF_MessageBox(iMessageType, szDescription);
