@@ -139,11 +139,14 @@ namespace APUpdater
         [DllImport("setupapi.dll", SetLastError = true)]
         static extern bool SetupDiEnumDeviceInfo(IntPtr DeviceInfoSet, uint MemberIndex, ref SP_DEVINFO_DATA DeviceInfoData);
 
+        [DllImport("setupapi.dll", SetLastError = true)]
+        static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
+
         [DllImport("setupapi.dll", SetLastError = true, CharSet = CharSet.Auto)]
         private static extern bool SetupDiGetDeviceRegistryProperty(IntPtr deviceInfoSet, ref SP_DEVINFO_DATA deviceInfoData, uint property, out UInt32 propertyRegDataType, StringBuilder propertyBuffer, int propertyBufferSize, ref int requiredSize);
 
         [DllImport("user32.dll")]
-        static extern int GetWindowRect(IntPtr hwnd, out Rect lpRect);
+        static extern int GetWindowRect(IntPtr hwnd, out Constants.RECT lpRect);
 
         [DllImport("user32.dll")]
         static extern IntPtr SendMessage(IntPtr hWnd, uint Msg,  UIntPtr wParam, IntPtr lParam);
@@ -445,7 +448,11 @@ namespace APUpdater
                         // 解析
                         if (!bDataHasParsed)
                         {
-                            ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName);
+                            if (!ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName))
+                            {
+                                DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
+                                return true;
+                            }
                             EnumerateInstalledAP();
                             RemoveRedundantAP();
                             ShowUpdateItem(DriverCompareIndexList.Count(), BiosCompareIndexList.Count());
@@ -727,7 +734,7 @@ namespace APUpdater
 
                 WPF_MessageBox l_Message = new WPF_MessageBox(MESSAGE_TYPE_OK, szDescription);
 
-                Rect l_Rect = new Rect();
+                Constants.RECT l_Rect = new Constants.RECT();
                 IntPtr t_Handle = Constants.GetMatrixHandle();
                 GetWindowRect(t_Handle, out l_Rect);
 
@@ -813,7 +820,11 @@ namespace APUpdater
                         if (BRIVERIA_DecryptFile_NEW(m_DownloadedIde7Z, m_DownloadedIdx))
                         {
                             // 解析
-                            ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName);
+                            if (!ParsingUpdateItem(m_DownloadedIdx, SMBiosReader.Type1.ProductName))
+                            {
+                                DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
+                                break;
+                            }
                             EnumerateInstalledAP();
                             RemoveRedundantAP();
                             ShowUpdateItem(DriverCompareIndexList.Count(), BiosCompareIndexList.Count());
@@ -918,7 +929,11 @@ namespace APUpdater
                                     File.Delete(m_szProcessIniPath);
                             }
                         }
+                        else
+                            DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
                     }
+                    else
+                        DispatchUIFunction(DOWNLOAD_IDX_CATCH_EXCEPTION);
                     break;
             }
         }
@@ -1202,7 +1217,7 @@ namespace APUpdater
                     foreach (string hwid in item.szHWID)
                     {
                         Debug.WriteLine("[BRIVERIA Update] CompareWithHWID : " + hwid);
-                        check = CompareWithHWID(hwid);
+                        check = check || CompareWithHWID(hwid);
                     }
 
                     if (!check)
@@ -1249,6 +1264,8 @@ namespace APUpdater
                                 }
                             }
                         }
+                        if (item.bIsUpgraded)
+                            break;
                     }
                 }
 
@@ -1297,7 +1314,7 @@ namespace APUpdater
                 for (int i = 0; i < Arr_A.Count(); ++i)
                 {
                     double Arr_A_Value = Convert.ToDouble(Arr_A[i]);
-                    double Arr_B_Value = Convert.ToDouble(Arr_B[i]);
+                    double Arr_B_Value = i < Arr_B.Count() ? Convert.ToDouble(Arr_B[i]) : 0;
 
                     if (Arr_A_Value > Arr_B_Value)
                         return true;
@@ -1477,6 +1494,7 @@ namespace APUpdater
                         {
                             propertyBuffer.Clear();
                             returnedDriverBin.Clear();
+                            iTempSize = returnedDriverBin.Capacity;
 
                             size = 0;
                             while (!SetupDiGetDeviceRegistryProperty(_deviceInfoSet, ref deviceInfoData, SPDRP_HARDWAREID, out propertyDataType, propertyBuffer, size, ref size))
@@ -1502,10 +1520,11 @@ namespace APUpdater
                                 if (SetupDiGetDeviceRegistryProperty(_deviceInfoSet, ref deviceInfoData, SPDRP_DRIVER, out propertyDataType, returnedDriverBin, iTempSize, ref iTempSize))
                                     l_InstalledDriver.szDriverID = returnedDriverBin.ToString();
 
-                                RegistryKey l_DriverSubKey = Registry.LocalMachine.CreateSubKey(DriverRegistryKey + "\\" + l_InstalledDriver.szDriverID);
-
-                                l_InstalledDriver.szReleaseDate = (string)l_DriverSubKey.GetValue("DriverDate");
-                                l_InstalledDriver.szVersion = (string)l_DriverSubKey.GetValue("DriverVersion");
+                                using (RegistryKey l_DriverSubKey = Registry.LocalMachine.OpenSubKey(DriverRegistryKey + "\\" + l_InstalledDriver.szDriverID))
+                                {
+                                    l_InstalledDriver.szReleaseDate = (string)l_DriverSubKey?.GetValue("DriverDate");
+                                    l_InstalledDriver.szVersion = (string)l_DriverSubKey?.GetValue("DriverVersion");
+                                }
 
                                 if (!l_InstalledDriver.szHWID.Equals(""))
                                 {
@@ -1515,6 +1534,7 @@ namespace APUpdater
                         }
                         deviceMemberIndex++;
                     }
+                    SetupDiDestroyDeviceInfoList(_deviceInfoSet);
                 }
 
                 string[] temp_key = m_IdxFileItemArray.Keys.ToArray();
@@ -1528,6 +1548,8 @@ namespace APUpdater
                         {
                             foreach (string szHWIDKey in item.szHWID)
                             {
+                                if (DriverCompareIndexList.Contains(item.szIndex))
+                                    break;
                                 foreach (InstalledDriver installedDriver in m_InstalledDriverArray)
                                 {
                                     bool bCompareCheck = (installedDriver.szHWID.IndexOf(szHWIDKey) != -1) ? true : false;
@@ -1731,7 +1753,7 @@ namespace APUpdater
         {
             WPF_MessageBox message = new WPF_MessageBox(iMessageType, szDescription);
             
-            Rect l_Rect = new Rect();
+            Constants.RECT l_Rect = new Constants.RECT();
             IntPtr t_Handle = Constants.GetMatrixHandle();
             GetWindowRect(t_Handle, out l_Rect);
             
