@@ -217,6 +217,7 @@ namespace DriverUpdater.Controls
             {
                 if (e.Error != null)
                 {
+                    throw e.Error;
                 }
                 else//Download Zip File Finish
                 {
@@ -248,6 +249,8 @@ namespace DriverUpdater.Controls
             int iError = 0;
             try
             {
+                if (e.Error != null)
+                    throw e.Error;
                 if (m_InstallItem.bSecurityMD5Update)
                     bResult = BRIVERIA_Check_Package_MD5(m_szUpdateFileZipPath, m_szUpdateFileZipMD5Path);
 
@@ -257,6 +260,7 @@ namespace DriverUpdater.Controls
                     Task m_NextTask = Task.Factory.StartNew(() => { ZipFile.ExtractToDirectory(m_szUpdateFileZipPath, m_szUpdateTempIndexPath); })
                     .ContinueWith((t) =>
                     {
+                        t.Wait();
                         UpdateProgress.Value = 80;
                         iError = 1;
 
@@ -274,6 +278,16 @@ namespace DriverUpdater.Controls
                         bInstallFinish = false;
                         m_ProcessTimer.Start();
 
+                    }, TaskScheduler.FromCurrentSynchronizationContext())
+                    .ContinueWith((t) =>
+                    {
+                        if (t.IsFaulted)
+                        {
+                            UpdateProgress.Visibility = Visibility.Hidden;
+                            UpdateStatus.Visibility = Visibility.Visible;
+                            UpdateStatus.Text = Multi_Language.Translate("Fail (" + iError + ")");
+                            OnUpdateFinish();
+                        }
                     }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
@@ -359,6 +373,8 @@ namespace DriverUpdater.Controls
                 if (m_InstallItem.bIsDebugMode)
                     WriteFeedbackFile(m_InstallItem.szFbkPath, SMBiosReader.Type1.ProductName, m_szCurrentPath);
             }
+            else
+                m_TimerTick = 1801; // past the 30-minute limit, so the next tick reports the failure
         }
 
         private void Url_Click(object sender, RoutedEventArgs e)
