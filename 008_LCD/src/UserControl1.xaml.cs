@@ -22,7 +22,7 @@ namespace LCD
         [DllImport("kernel32", CharSet = CharSet.Unicode)]
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
         [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        private static extern int GetWindowRect(IntPtr hwnd, out System.Windows.Rect lpRect);
+        private static extern int GetWindowRect(IntPtr hwnd, out Constants.RECT lpRect);
         [DllImport("user32.dll", EntryPoint = "FindWindow")]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
         [DllImport("user32.dll", EntryPoint = "SendMessage")]
@@ -318,10 +318,10 @@ namespace LCD
 
 
             //Hook Key
-            if (System.IO.File.Exists(HotKeyIni))
+            if (System.IO.File.Exists(HotKeyIni) && this.HotKey1Combox.SelectedValue != null && this.HotKey2Combox.SelectedValue != null)
             {
-                // Hotkeys are written only if AsHotkey.ini already exists, so this never creates
-                // the file.
+                // Hotkeys are written only if AsHotkey.ini already exists and both boxes hold a
+                // key, so this never creates the file.
                 WritePrivateProfileString("5", "Key1", this.HotKey1Combox.SelectedValue.ToString(), HotKeyIni);
                 WritePrivateProfileString("5", "Key2", this.HotKey2Combox.SelectedValue.ToString(), HotKeyIni);
             }
@@ -345,7 +345,7 @@ namespace LCD
         private void AddButton_Click_1(object sender, RoutedEventArgs e)
         {
             WPF_MessageBox AddMail = new WPF_MessageBox(szCurrentPath);
-            Rect mainRect = new Rect();
+            Constants.RECT mainRect = new Constants.RECT();
             IntPtr GadgetMainHWND = Constants.GetMatrixHandle();
             GetWindowRect(GadgetMainHWND, out mainRect);
             // Places the dialog at a fixed offset of 565 to the right and 250 down from the window
@@ -403,7 +403,7 @@ namespace LCD
 
 
             ErrorMessageBox DeleteMail = new ErrorMessageBox(1, Delete);
-            Rect mainRect = new Rect();
+            Constants.RECT mainRect = new Constants.RECT();
             IntPtr GadgetMainHWND = Constants.GetMatrixHandle();
             GetWindowRect(GadgetMainHWND, out mainRect);
             DeleteMail.Top = mainRect.Top + 250;

@@ -111,7 +111,10 @@ namespace LCD.Controls
                 EmailSaveBtn.IsEnabled = true;
 
                 if (bLoginSuccess == true)
+                {
+                    SaveIf = true;
                     TxtDataError.Text = Multi_Language.Translate("Successfully saved") + "!";
+                }
                 else
                     TxtDataError.Text = Multi_Language.Translate("Invalid input or this email address is not supported this function");
 
