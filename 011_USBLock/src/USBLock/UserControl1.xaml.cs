@@ -482,6 +482,8 @@ namespace USBLock
 
             }
             ClearAllModifyPassword();
+            FirstSecurityPassword.Password = "";
+            FirstSecurityReInputPassword.Password = "";
         }
 
         private void Btn_Modify_back_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

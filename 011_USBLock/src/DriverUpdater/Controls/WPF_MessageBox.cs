@@ -56,9 +56,8 @@ namespace DriverUpdater.Controls
                 case _WARNING_:
                     Rightbtn.Content = Multi_Language.Translate("OK");
                     Size2Rightbtn.Content = Multi_Language.Translate("OK");
-                    // Only Leftbtn is hidden; Size2Leftbtn stays visible with no caption in
-                    // warning mode.
                     Leftbtn.Visibility = Visibility.Hidden;
+                    Size2Leftbtn.Visibility = Visibility.Hidden;
                     break;
 
                 case _CONFIRM_:                    
@@ -86,6 +85,8 @@ namespace DriverUpdater.Controls
             IntPtr hwnd = FindWindow(null, "BRIVERIA Manager");
             UIntPtr wParam = (UIntPtr)Convert.ToUInt32("1");
             SendMessage(hwnd, 0x531, wParam, new IntPtr());
+            // Alt+F4 closes the window without a button, so closing sends wParam 0 as well.
+            Closed += (sender, e) => SendMessage(FindWindow(null, "BRIVERIA Manager"), 0x531, (UIntPtr)Convert.ToUInt32("0"), new IntPtr());
         }
 
         /// <summary>
