@@ -33,6 +33,9 @@ namespace SupportUI.Controls
         [DllImport("user32.dll")]
         private static extern IntPtr GetDC(IntPtr Hwnd);
 
+        [DllImport("user32.dll")]
+        private static extern int ReleaseDC(IntPtr Hwnd, IntPtr hDC);
+
         private const int LOGPIXELSX = 88;
         private const int LOGPIXELSY = 90;
 
@@ -50,7 +53,7 @@ namespace SupportUI.Controls
             RegistryKey registryKeyLOM = Registry.LocalMachine;
 
             // Check Model Info
-            RegistryKey registryKeyModelInfo = registryKeyLOM.OpenSubKey(registryString_x86_amd64);
+            using (RegistryKey registryKeyModelInfo = registryKeyLOM.OpenSubKey(registryString_x86_amd64))
             if (registryKeyModelInfo != null)
             {
                 // The registry value is cast straight to int, so the key must hold a DWORD; a
@@ -77,6 +80,7 @@ namespace SupportUI.Controls
             IntPtr hDC = GetDC(IntPtr.Zero);
             double pixelX1 = (double)GetDeviceCaps(hDC, LOGPIXELSX);
             double pixelY1 = (double)GetDeviceCaps(hDC, LOGPIXELSY);
+            ReleaseDC(IntPtr.Zero, hDC);
             // Shrinks the 625 x 413 base size as DPI rises above 100, e.g. 120 DPI gives widthDiff
             // 125 and Width 500; at 96 DPI the difference is negative and the base size is kept.
             double widthDiff = 625 * pixelX1 / 100 - 625;
