@@ -170,7 +170,8 @@ namespace Ai_ChargerII
             }
             catch (Exception)
             {
-                
+                // Command reports the failure, and initIF stays unset so the next show retries.
+                throw;
             }
         }
 
@@ -218,7 +219,8 @@ namespace Ai_ChargerII
             }
             catch (Exception)
             {
-                
+                // The mode was not applied, so Apply stays available.
+                Applybtn.IsEnabled = true;
             }
         }
 
