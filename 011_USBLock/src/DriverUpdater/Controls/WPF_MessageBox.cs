@@ -79,13 +79,13 @@ namespace DriverUpdater.Controls
                 Size2MessageBox.Visibility = Visibility.Visible;
             }
 
-            // Tells the window titled "BRIVERIA Manager" that a dialog is open (wParam 1); the
-            // buttons send 0 on close. If the window is absent, FindWindow returns zero and the
+            // Tells the window titled "BRIVERIA Manager" that a dialog is open (wParam 1); closing
+            // sends 0. If the window is absent, FindWindow returns zero and the
             // message goes nowhere.
             IntPtr hwnd = FindWindow(null, "BRIVERIA Manager");
             UIntPtr wParam = (UIntPtr)Convert.ToUInt32("1");
             SendMessage(hwnd, 0x531, wParam, new IntPtr());
-            // Alt+F4 closes the window without a button, so closing sends wParam 0 as well.
+            // Every way of closing, Alt+F4 included, tells the host with wParam 0.
             Closed += (sender, e) => SendMessage(FindWindow(null, "BRIVERIA Manager"), 0x531, (UIntPtr)Convert.ToUInt32("0"), new IntPtr());
         }
 
@@ -108,31 +108,22 @@ namespace DriverUpdater.Controls
 
         #region events buttons
         /// <summary>
-        /// Each close path must send wParam 0 before Close, or the host keeps its dialog-open
-        /// state; Size2 buttons have no Click handlers.
+        /// The Closed handler sends wParam 0 however the window closes, so the host leaves its
+        /// dialog-open state; Size2 buttons have no Click handlers.
         /// </summary>
         private void Rightbtn_Click(object sender, RoutedEventArgs e)
         {
-            IntPtr hwnd = FindWindow(null, "BRIVERIA Manager");
-            UIntPtr wParam = (UIntPtr)Convert.ToUInt32("0");
-            SendMessage(hwnd, 0x531, wParam, new IntPtr());
             this.Close();
         }
 
         private void Leftbtn_Click(object sender, RoutedEventArgs e)
         {
             SaveIf = true;
-            IntPtr hwnd = FindWindow(null, "BRIVERIA Manager");
-            UIntPtr wParam = (UIntPtr)Convert.ToUInt32("0");
-            SendMessage(hwnd, 0x531, wParam, new IntPtr());
             this.Close();
         }
 
         private void Xbutton_Click(object sender, RoutedEventArgs e)
         {
-            IntPtr hwnd = FindWindow(null, "BRIVERIA Manager");
-            UIntPtr wParam = (UIntPtr)Convert.ToUInt32("0");
-            SendMessage(hwnd, 0x531, wParam, new IntPtr());
             this.Close();
         }
         #endregion
